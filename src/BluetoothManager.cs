@@ -35,8 +35,17 @@ public class BluetoothManager : MonoBehaviour
         }
     }
 
+    public List<String> devicesAddresses
+    {
+        get
+        {
+            return _devicesAddresses;
+        }
+    }
+
     void Awake()
     {
+        _instance = this;
     }
 
 	private bool _isConnected;
@@ -80,8 +89,13 @@ public class BluetoothManager : MonoBehaviour
         Disconnect
     }
 
+    private States _state;
+    private float _timeout;
+
     void SetState(States newState, float timeout)
     {
+        _state = newState;
+        _timeout = timeout;
     }
 
     void StartProcess()
@@ -102,11 +116,51 @@ public class BluetoothManager : MonoBehaviour
     // Use this for initialization
     void Start()
 	{
+        StartProcess();
 	}
 	
 	// Update is called once per frame
 	void Update()
 	{
+        if (_timeout <= 0f)
+            return;
+        _timeout -= Time.deltaTime;
+        if (_timeout > 0f)
+            return;
+
+        switch (_state) {
+            case States.Scan:
+                BluetoothLEHardwareInterface.ScanForPeripheralsWithServices(null, (address, name) =>
+                {
+                    if (name == DeviceName && !_devicesAddresses.Contains(address))
+                        _devicesAddresses.Add(address);
+                });
+                break;
+            case States.Connect:
+                BluetoothLEHardwareInterface.ConnectToPeripheral(_deviceAddress, null, null, (address, serviceUUID, characteristicUUID) =>
+                {
+                    if (IsEqual(serviceUUID, ServiceUUID) && IsEqual(characteristicUUID, SubscribeCharacteristic)) {
+                        _isConnected = true;
+                        SetState(States.Subscribe, 0.1f);
+                    }
+                }, null);
+                break;
+            case States.Subscribe:
+                BluetoothLEHardwareInterface.SubscribeCharacteristicWithDeviceAddress(_deviceAddress, ServiceUUID, SubscribeCharacteristic, null, (address, characteristicUUID, bytes) =>
+                {
+                    processRxData(bytes);
+                });
+                BluetoothDeviceList.hideMessageBox();
+                break;
+            case States.Unsubscribe:
+                BluetoothLEHardwareInterface.UnSubscribeCharacteristic(_deviceAddress, ServiceUUID, SubscribeCharacteristic, null);
+                SetState(States.Disconnect, 0.1f);
+                break;
+            case States.Disconnect:
+                BluetoothLEHardwareInterface.DisconnectPeripheral(_deviceAddress, null);
+                _deviceAddress = null;
+                break;
+        }
     }
 
 	public bool isConnected()
@@ -292,11 +346,12 @@ public class BluetoothManager : MonoBehaviour
         }
         
         SetState(States.Unsubscribe, 0.1f);
-        _deviceAddress = null;
         _isConnected = false;
     }
 
 	public void connectToPeripheral(int index) {
+        _deviceAddress = _devicesAddresses[index];
+        SetState(States.Connect, 0.1f);
     }
 
 }
