@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -27,16 +28,44 @@ public class BluetoothDeviceList : MonoBehaviour
     // Use this for initialization
     void Start()
     {
+        OkButton.onClick.AddListener(okClicked);
+        CancelButton.onClick.AddListener(() => ContainerBox.SetActive(false));
+        AutoconnectToggle.isOn = _autoconnect;
+        AutoconnectToggle.onValueChanged.AddListener((isOn) => _autoconnect = isOn);
+        _rememberedDevice = PlayerPrefs.GetString("rememberedDevice", null);
+        ContainerBox.SetActive(false);
     }
 
     // Update is called once per frame
     void Update()
     {
+        List<string> addresses = BluetoothManager.instance.devicesAddresses;
+        if (addresses.Count != _prevDevicesCount) {
+            _prevDevicesCount = addresses.Count;
+            DevicesList.ClearOptions();
+            DevicesList.AddOptions(addresses);
+            DeviceCountText.text = addresses.Count.ToString();
+            // Autoconnect as soon as the scan finds the unit picked last time.
+            if (_autoconnect && addresses.Contains(_rememberedDevice)) {
+                DevicesList.value = addresses.IndexOf(_rememberedDevice);
+                okClicked();
+            }
+        }
     }
 	
     public void show()
     {
         Debug.Log("BDL - Show() called!");
+        ContainerBox.SetActive(true);
+    }
+
+    void okClicked()
+    {
+        _pleaseWaitMessage = Instantiate(messageBoxPrefab);
+        _rememberedDevice = BluetoothManager.instance.devicesAddresses[DevicesList.value];
+        PlayerPrefs.SetString("rememberedDevice", _rememberedDevice);
+        ContainerBox.SetActive(false);
+        BluetoothManager.instance.connectToPeripheral(DevicesList.value);
     }
 
     /// <summary>
