@@ -10,7 +10,7 @@ public class Scene
     public BluetoothManager manager;
     public BluetoothDeviceList picker;
 
-    /// <summary>Builds the scene and puts in range the units given as ADDRESS=NAME.</summary>
+    // Builds the scene and puts in range the units given as ADDRESS=NAME.
     public Scene(string[] units)
     {
         foreach (string[] unit in units.Select(u => u.Split('=')))
@@ -34,9 +34,7 @@ public class Scene
 
     public static string full(string uuid) { return "0000" + uuid + "-0000-1000-8000-00805f9b34fb"; }
 
-    static string hex(byte[] bytes) { return BitConverter.ToString(bytes).Replace('-', ' '); }
-
-    /// <summary>Does what a typed line asks, then runs about a second of frames.</summary>
+    // Does what a typed line asks, then runs a second of frames.
     public void run(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -47,7 +45,7 @@ public class Scene
             case "cancel": picker.CancelButton.onClick.Invoke(); break;
             case "auto": picker.AutoconnectToggle.isOn = words[1] == "on"; break;
             case "send": manager.sendDataToHardware(bytes(1)); break;
-            case "unit": BluetoothLEHardwareInterface.find(words[1]).notify(bytes(2)); break;
+            case "unit": BluetoothLEHardwareInterface.find(words[1]).notify?.Invoke(bytes(2)); break;
             case "close": manager.closeHWConnection(); break;
         }
         for (int i = 0; i < 20; i++) GameObject.step(0.05f);
@@ -55,12 +53,12 @@ public class Scene
 
     public string screen()
     {
-        string text = "picker " + (picker.ContainerBox.activeSelf ? "open: " : "closed: ")
-            + string.Join(" ", picker.DevicesList.options.Select((o, i) => i + "=" + o)) + " (count " + picker.DeviceCountText.text + ")"
-            + "\nplease wait shown: " + GameObject.all.Any(g => g.activeSelf && g.name == "MessageBox(Clone)") + "\nisConnected: " + manager.isConnected();
+        string text = "picker " + (picker.ContainerBox.activeSelf ? "open: " : "closed: ") + string.Join(" ", picker.DevicesList.options.Select((o, i) => i + "=" + o))
+            + " (count " + picker.DeviceCountText.text + ")\nplease wait shown: " + GameObject.all.Any(g => g.activeSelf && g.name == "MessageBox(Clone)")
+            + "\nisConnected: " + manager.isConnected();
         foreach (BluetoothLEHardwareInterface.Unit u in BluetoothLEHardwareInterface.units)
-            text += "\nunit " + u.address + " " + u.name + (u.connected ? " connected" : "") + ", received: " + hex(u.received.ToArray());
-        return text + "\ninput RTA: " + hex(Persister.instance.inputRTA.rtaData) + "\noutput RTA: " + hex(Persister.instance.outputRTA.rtaData);
+            text += "\nunit " + u.address + " " + u.name + (u.connected ? " connected" : "") + ", received: " + Convert.ToHexString(u.received.ToArray());
+        return text + "\ninput RTA: " + string.Join(" ", Persister.instance.inputRTA.rtaData) + "\noutput RTA: " + string.Join(" ", Persister.instance.outputRTA.rtaData);
     }
 
     public static void Main(string[] args)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -39,13 +38,12 @@ public class BluetoothDeviceList : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        List<string> addresses = BluetoothManager.instance.devicesAddresses;
+        var addresses = BluetoothManager.instance.devicesAddresses;
         if (addresses.Count != _prevDevicesCount) {
             _prevDevicesCount = addresses.Count;
             DevicesList.ClearOptions();
             DevicesList.AddOptions(addresses);
             DeviceCountText.text = addresses.Count.ToString();
-            // Autoconnect as soon as the scan finds the unit picked last time.
             if (_autoconnect && addresses.Contains(_rememberedDevice)) {
                 DevicesList.value = addresses.IndexOf(_rememberedDevice);
                 okClicked();

@@ -146,10 +146,7 @@ public class BluetoothManager : MonoBehaviour
                 }, null);
                 break;
             case States.Subscribe:
-                BluetoothLEHardwareInterface.SubscribeCharacteristicWithDeviceAddress(_deviceAddress, ServiceUUID, SubscribeCharacteristic, null, (address, characteristicUUID, bytes) =>
-                {
-                    processRxData(bytes);
-                });
+                BluetoothLEHardwareInterface.SubscribeCharacteristicWithDeviceAddress(_deviceAddress, ServiceUUID, SubscribeCharacteristic, null, (address, characteristicUUID, bytes) => processRxData(bytes));
                 BluetoothDeviceList.hideMessageBox();
                 break;
             case States.Unsubscribe:

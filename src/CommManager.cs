@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Acts on the frames that BluetoothManager unframes.
-/// </summary>
 public class CommManager
 {
     /// <summary>

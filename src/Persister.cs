@@ -1,12 +1,9 @@
 /// <summary>
-/// State shared across the app: whether a write to the hardware is in flight, and the latest levels
-/// of its input and output real-time analyzers.
+/// State shared across the app: whether a write to the hardware is in flight, and the latest
+/// levels of its input and output real-time analyzers, 30 bands of a byte each.
 /// </summary>
 public class Persister
 {
-    /// <summary>
-    /// The 30 band levels of one real-time analyzer, a byte each.
-    /// </summary>
     public class RTA
     {
         public byte[] rtaData = new byte[30];

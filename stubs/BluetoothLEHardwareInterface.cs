@@ -2,7 +2,6 @@
 // the units in range and answers at once. The "name" parameters carry a unit's address.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 public class BluetoothLEHardwareInterface
 {
@@ -12,10 +11,7 @@ public class BluetoothLEHardwareInterface
         public Dictionary<string, string[]> services = new Dictionary<string, string[]>();  // service UUID: its characteristics
         public bool connected;
         public List<byte> received = new List<byte>();
-        internal Action<byte[]> subscriber;
-
-        /// <summary>Plays the unit: notifies these bytes to its subscriber.</summary>
-        public void notify(byte[] data) { subscriber?.Invoke(data); }
+        public Action<byte[]> notify;  // set while subscribed: plays the unit notifying these bytes
     }
 
     public static List<Unit> units = new List<Unit>();
@@ -41,12 +37,12 @@ public class BluetoothLEHardwareInterface
 
     public static void SubscribeCharacteristicWithDeviceAddress(string name, string service, string characteristic, Action<string> notificationAction, Action<string, string, byte[]> action)
     {
-        find(name).subscriber = data => action(name, characteristic, data);
+        find(name).notify = data => action(name, characteristic, data);
     }
 
     public static void UnSubscribeCharacteristic(string name, string service, string characteristic, Action<string> action)
     {
-        find(name).subscriber = null;
+        find(name).notify = null;
     }
 
     public static void DisconnectPeripheral(string name, Action<string> action)
@@ -58,7 +54,7 @@ public class BluetoothLEHardwareInterface
     public static void WriteCharacteristic(string name, string service, string characteristic, byte[] data, int length, bool withResponse, Action<string> action)
     {
         if (!find(name).connected) return;
-        find(name).received.AddRange(data.Take(length));
+        find(name).received.AddRange(data[..length]);
         action?.Invoke(characteristic);
     }
 }

@@ -3,26 +3,22 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
 {
-    public class Object
-    {
-        public static T Instantiate<T>(T original) where T : MonoBehaviour
-        {
-            return (T) new GameObject(original.gameObject.name + "(Clone)").AddComponent(original.GetType());
-        }
-    }
-
-    public class MonoBehaviour : Object
+    public class MonoBehaviour
     {
         public GameObject gameObject;
         internal bool started;
+
+        public static T Instantiate<T>(T original) where T : MonoBehaviour, new()
+        {
+            return new GameObject(original.gameObject.name + "(Clone)").AddComponent<T>();
+        }
     }
 
-    public class GameObject : Object
+    public class GameObject
     {
         public static List<GameObject> all = new List<GameObject>();
         public string name;
@@ -31,22 +27,20 @@ namespace UnityEngine
 
         public GameObject(string name) { this.name = name; all.Add(this); }
         public void SetActive(bool value) { activeSelf = value; }
-        public T AddComponent<T>() where T : MonoBehaviour { return (T) AddComponent(typeof(T)); }
 
-        internal MonoBehaviour AddComponent(Type type)
+        public T AddComponent<T>() where T : MonoBehaviour, new()
         {
-            MonoBehaviour script = (MonoBehaviour) Activator.CreateInstance(type);
-            script.gameObject = this;
+            T script = new T { gameObject = this };
             _scripts.Add(script);
             call(script, "Awake");
             return script;
         }
 
-        /// <summary>One frame: Start once, then Update, on each script of each active GameObject.</summary>
+        // One frame: Start once, then Update, on each script of each active GameObject.
         public static void step(float deltaTime)
         {
             Time.deltaTime = deltaTime;
-            foreach (GameObject g in all.ToArray().Where(g => g.activeSelf))
+            foreach (GameObject g in all.FindAll(g => g.activeSelf))
                 foreach (MonoBehaviour s in g._scripts.ToArray()) {
                     if (!s.started) call(s, "Start");
                     s.started = true;
@@ -56,18 +50,15 @@ namespace UnityEngine
 
         static void call(MonoBehaviour script, string method)
         {
-            script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, null);
+            script.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(script, null);
         }
     }
 
     public static class Time { public static float deltaTime; }
 
-    public static class Debug
-    {
-        public static void Log(object message) { Console.WriteLine(message); }
-    }
+    public static class Debug { public static void Log(object message) { Console.WriteLine(message); } }
 
-    /// <summary>Each key is kept in a file KEY.pref of the working folder, so a value outlives a run.</summary>
+    // Each key is kept in a file KEY.pref of the working folder, so that it outlives a run.
     public static class PlayerPrefs
     {
         public static string GetString(string key, string defaultValue) { return File.Exists(key + ".pref") ? File.ReadAllText(key + ".pref") : defaultValue; }
