@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static BluetoothManager;
 
 public class Scene
 {
@@ -15,7 +16,7 @@ public class Scene
     {
         foreach (string[] unit in units.Select(u => u.Split('=')))
             BluetoothLEHardwareInterface.units.Add(new BluetoothLEHardwareInterface.Unit { address = unit[0], name = unit[1],
-                services = { [full("ffe0")] = new[] { full("ffe1"), full("ffe2") } } });
+                services = { [FullUUID("ffe0")] = new[] { FullUUID("ffe1"), FullUUID("ffe2") } } });
         manager = new GameObject("BluetoothManager").AddComponent<BluetoothManager>();
         manager.DeviceName = "RoboUnit";
         manager.ServiceUUID = "FFE0";
@@ -31,8 +32,6 @@ public class Scene
         picker.messageBoxPrefab = new GameObject("MessageBox").AddComponent<MessageBox>();
         picker.messageBoxPrefab.gameObject.SetActive(false);    // a prefab is not in the scene
     }
-
-    public static string full(string uuid) { return "0000" + uuid + "-0000-1000-8000-00805f9b34fb"; }
 
     // Does what a typed line asks, then runs a second of frames.
     public void run(string line)

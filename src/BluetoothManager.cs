@@ -169,7 +169,7 @@ public class BluetoothManager : MonoBehaviour
     /// Expands a 16-bit short UUID into the Bluetooth base UUID, e.g. "180F" becomes
     /// "0000180F-0000-1000-8000-00805f9b34fb".
     /// </summary>
-    string FullUUID(string uuid)
+    public static string FullUUID(string uuid)
     {
         return "0000" + uuid + "-0000-1000-8000-00805f9b34fb";
     }

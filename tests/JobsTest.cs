@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static BluetoothManager;
 
 // One class, so the tests, which share the scene, units, Persister and prefs, run one at a time.
 public class JobsTest
@@ -108,7 +109,7 @@ public class JobsTest
     public void connectsOnlyWhenServiceOffersSubscribeCharacteristic()
     {
         start();
-        unit(0).services = new() { [Scene.full("FFE0")] = new[] { Scene.full("ffe2") }, [Scene.full("180f")] = new[] { Scene.full("ffe1") } };
+        unit(0).services = new() { [FullUUID("FFE0")] = new[] { FullUUID("ffe2") }, [FullUUID("180f")] = new[] { FullUUID("ffe1") } };
         scene.run("pick 0");
         Assert.False(scene.manager.isConnected());
     }
