@@ -229,31 +229,31 @@ public class BluetoothManager : MonoBehaviour
                     _rxBluetooth.Clear();
                 }
             }
-        }
 
-        // The last byte of the frame is the checksum. It is the integer average of the bytes
-        // before it, e.g. payload 10,20,31 gives 61/3 = 20.
-        if (_rxSuccessful) {
+            // The last byte of the frame is the checksum. It is the integer average of the bytes
+            // before it, e.g. payload 10,20,31 gives 61/3 = 20.
+            if (_rxSuccessful) {
             
-            int i = 0, checkSum = 0;
-            for (i = 0; i < _rxDataLength - 1; i++) {
-                checkSum += _rxBluetooth[i];
+                int i = 0, checkSum = 0;
+                for (i = 0; i < _rxDataLength - 1; i++) {
+                    checkSum += _rxBluetooth[i];
+                }
+                if (_rxDataLength > 1) {
+                    checkSum = checkSum / (_rxDataLength - 1);
+                } else {    // Protection against checksum calculation when data is zero
+                    checkSum = 0;
+                }
+                // The length check guards the index for an empty frame. A one-byte frame passes only
+                // if that byte is 0.
+                if (_rxDataLength > 0 && checkSum == _rxBluetooth[_rxDataLength - 1]) {
+                    CommManager.processCmd(_rxDataLength, _rxBluetooth);
+                } else {
+                    BluetoothLEHardwareInterface.Log("Bluetooth manager >> Wrong checksum.");
+                }
+                // Cleared so a later chunk without a new endByte does not deliver the same frame
+                // twice.
+                _rxSuccessful = false;
             }
-            if (_rxDataLength > 1) {
-                checkSum = checkSum / (_rxDataLength - 1);
-            } else {    // Protection against checksum calculation when data is zero
-                checkSum = 0;
-            }
-            // The length check guards the index for an empty frame. A one-byte frame passes only
-            // if that byte is 0.
-            if (_rxDataLength > 0 && checkSum == _rxBluetooth[_rxDataLength - 1]) {
-                CommManager.processCmd(_rxDataLength, _rxBluetooth);
-            } else {
-                BluetoothLEHardwareInterface.Log("Bluetooth manager >> Wrong checksum.");
-            }
-            // Cleared so a later chunk without a new endByte does not deliver the same frame
-            // twice.
-            _rxSuccessful = false;
         }
 
     }

@@ -83,7 +83,7 @@ public class JobsTest
     [Fact]
     public void receivedFramesSetRtaLevels()
     {
-        start("", "pick 0", "unit AA:01 12 01 05 06 07 04 13", "unit AA:01 12 02 09 05 13");
+        start("", "pick 0", "unit AA:01 12 01 05 06 07 04 13 12 02 09", "unit AA:01 05 13");
         Assert.Equal(new byte[] { 5, 6, 7, 0 }, input.Take(4));
         Assert.Equal(9, Persister.instance.outputRTA.rtaData[0]);
     }
