@@ -307,12 +307,7 @@ public class BluetoothManager : MonoBehaviour
         
             dataToTransmitList.Add( (byte) commScapeChars.endByte);
            
-            int size;
-            byte[] array;
-
-            size = dataToTransmitList.Count;
-            array = dataToTransmitList.ToArray();
-            BluetoothLEHardwareInterface.WriteCharacteristic(_deviceAddress, ServiceUUID, WriteCharacteristic, array, size, true, (characteristicUUID) =>
+            BluetoothLEHardwareInterface.WriteCharacteristic(_deviceAddress, ServiceUUID, WriteCharacteristic, dataToTransmitList.ToArray(), dataToTransmitList.Count, true, (characteristicUUID) =>
             {
                 Debug.Log("BluetoothManager::sendDataToHardware(): sendDataToHardware(): Write Succeeded!");
                 // txInProgress is cleared only on a successful write. A failed write leaves it
